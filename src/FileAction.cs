@@ -1,0 +1,9 @@
+namespace PerforceDiffDeleterUI
+{
+    public enum FileAction
+    {
+        ToDelete,
+        ToForceIntegrate,
+        ToAdd
+    }
+}
