@@ -1,4 +1,4 @@
-// Stand-in for the Perforce .NET API (see the README): a command's options, each flag to its value.
+// Stand-in for the Perforce .NET API and server (see the README): a command's options, each flag to its value.
 using System.Collections.Generic;
 
 namespace Perforce.P4

@@ -1,4 +1,4 @@
-// Stand-in for the Perforce .NET API (see the README): the files, revisions, diffs, branch views
+// Stand-in for the Perforce .NET API and server (see the README): the files, revisions, diffs, branch views
 // and changelists that it hands back.
 using System.Collections.Generic;
 
