@@ -37,9 +37,9 @@ namespace PerforceDiffDeleterUI
                 int newChangelist = -1;
                 string changelistDescription;
 
-                // A changelist is only created when the diff found something; otherwise it stays
-                // -1 and no action below runs.
-                if (results.toAdd.Count > 0 || results.toDelete.Count > 0 || results.toIntegrate.Count > 0)
+                // A changelist is only created when there is something to open in it; otherwise it
+                // stays -1 and no action below runs.
+                if (results.toAdd.Count > 0 || results.toDelete.Count > 0 || (results.toIntegrate.Count > 0 && criteria.isForceIntegrate))
                 {
                     changelistDescription = "";
 
@@ -72,8 +72,8 @@ namespace PerforceDiffDeleterUI
                 }
 
                 ResultClass ret = new ResultClass();
-                // Counts what the diff found, whether or not force-integrate was enabled.
-                ret.FilesIntegrated = results.toIntegrate.Count;
+                // Changed files count as integrated only when force-integrate was enabled.
+                ret.FilesIntegrated = criteria.isForceIntegrate ? results.toIntegrate.Count : 0;
                 ret.FilesDeleted = results.toDelete.Count;
                 ret.FilesAdded = results.toAdd.Count;
 
@@ -94,6 +94,14 @@ namespace PerforceDiffDeleterUI
         void bg_WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             p4.curState = searchState.idle;
+            ((MainWindow)Application.Current.MainWindow).updateSyncStatus(p4.curState);
+
+            // An error that DoWork didn't catch is shown here, since reading Result would rethrow it.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             ResultClass ret = (ResultClass)e.Result;
 

@@ -69,6 +69,10 @@ namespace PerforceDiffDeleterUI
             {
                 password = pass;
 
+                // A connection left by the startup check or an earlier failed login is closed first.
+                if (conInstance != null)
+                    conInstance.Disconnect();
+
                 serverInstance = new Server(new ServerAddress(hostServer));
                 repInstance = new Repository(serverInstance);
 
@@ -231,8 +235,8 @@ namespace PerforceDiffDeleterUI
             }
 
             // Resolve must follow the integrates, since it only acts on files already opened in
-            // the changelist.
-            ResolveCmdOptions rOpts = new ResolveCmdOptions(ResolveFilesCmdFlags.ForceTextualMerge, changelist);
+            // the changelist. Accepting theirs makes each target match its source.
+            ResolveCmdOptions rOpts = new ResolveCmdOptions(ResolveFilesCmdFlags.AutomaticTheirsMode | ResolveFilesCmdFlags.ForceTextualMerge, changelist);
             conInstance.Client.ResolveFiles(rOpts, fileSpecs.ToArray());
         }
 

@@ -42,9 +42,13 @@ namespace Perforce.P4
             throw new P4Exception("No target file(s) in branch view: " + path);
         }
 
+        /// <summary>
+        /// Only "-at" (accept theirs: the target takes the source's content) is served; without an
+        /// accept mode no one answers the prompt, and the files stay unresolved.
+        /// </summary>
         public void ResolveFiles(Options options, params FileSpec[] files)
         {
-            Open(options, files.Select(file => "resolve " + file.DepotPath.Path));
+            if (options.ContainsKey("-at")) Open(options, files.Select(file => "resolve -at " + file.DepotPath.Path));
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Perforce.P4
     public enum GetDepotFileDiffsCmdFlags { Supress = 1 }
     public enum DeleteFilesCmdFlags { ServerOnly = 1 }
     public enum IntegrateFilesCmdFlags { Force = 1 }
-    public enum ResolveFilesCmdFlags { ForceTextualMerge = 1 }
+    public enum ResolveFilesCmdFlags { ForceTextualMerge = 1, AutomaticTheirsMode = 2 }
 
     /// <summary>
     /// Supress leaves identical files out; the ints and the last two strings aren't used here.
@@ -60,6 +60,7 @@ namespace Perforce.P4
         public ResolveCmdOptions(ResolveFilesCmdFlags flags, int changelist)
         {
             if (flags.HasFlag(ResolveFilesCmdFlags.ForceTextualMerge)) Add("-t", "");
+            if (flags.HasFlag(ResolveFilesCmdFlags.AutomaticTheirsMode)) Add("-at", "");
             AddChangelist(changelist);
         }
     }
