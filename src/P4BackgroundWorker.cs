@@ -94,11 +94,12 @@ namespace PerforceDiffDeleterUI
         void bg_WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             p4.curState = searchState.idle;
-            ((MainWindow)Application.Current.MainWindow).updateSyncStatus(p4.curState);
 
             // An error that DoWork didn't catch is shown here, since reading Result would rethrow it.
+            // DoWork's last progress report didn't run, so the window is set idle here.
             if (e.Error != null)
             {
+                ((MainWindow)Application.Current.MainWindow).updateSyncStatus(p4.curState);
                 MessageBox.Show(e.Error.Message, "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
