@@ -12,6 +12,6 @@ namespace PerforceDiffDeleterUI
         public string filename { get; set; }
         public VersionSpec version { get; set; }
         public FileSpec toFileSpec { get; set; }
-        public FileSpec fromfileSpec { get; set; }
+        public FileSpec fromFileSpec { get; set; }
     }
 }

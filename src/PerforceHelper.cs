@@ -146,7 +146,7 @@ namespace PerforceDiffDeleterUI
                 {
                     if (diffs.Count > 0)
                     {
-                        string folding;
+                        string depotPath;
 
                         foreach (DepotFileDiff diff in diffs)
                         {
@@ -156,18 +156,18 @@ namespace PerforceDiffDeleterUI
                             if (diff.Type == DiffType.RightOnly)
                             {
                                 // Strips the revision, e.g. "//t/a.c#4" becomes "//t/a.c".
-                                folding = System.Text.RegularExpressions.Regex.Replace(diff.RightFile.ToString(), @"#[0-9]+", "");
-                                filesToDelete.Add(new FileToAction() { fileAction = FileAction.ToDelete, filename = folding });
+                                depotPath = System.Text.RegularExpressions.Regex.Replace(diff.RightFile.ToString(), @"#[0-9]+", "");
+                                filesToDelete.Add(new FileToAction() { fileAction = FileAction.ToDelete, filename = depotPath });
                             }
                             else if (diff.Type == DiffType.Content)
                             {
-                                folding = System.Text.RegularExpressions.Regex.Replace(diff.LeftFile.ToString(), @"#[0-9]+", "");
-                                filesToIntegrate.Add(new FileToAction() { fileAction = FileAction.ToForceIntegrate, filename = folding, version = diff.LeftFile.Version, toFileSpec = diff.RightFile, fromfileSpec = diff.LeftFile });
+                                depotPath = System.Text.RegularExpressions.Regex.Replace(diff.LeftFile.ToString(), @"#[0-9]+", "");
+                                filesToIntegrate.Add(new FileToAction() { fileAction = FileAction.ToForceIntegrate, filename = depotPath, version = diff.LeftFile.Version, toFileSpec = diff.RightFile, fromFileSpec = diff.LeftFile });
                             }
                             else if (diff.Type == DiffType.LeftOnly)
                             {
-                                folding = System.Text.RegularExpressions.Regex.Replace(diff.LeftFile.ToString(), @"#[0-9]+", "");
-                                filesToAdd.Add(new FileToAction() { fileAction = FileAction.ToAdd, filename = folding, version = diff.LeftFile.Version, toFileSpec = diff.RightFile, fromfileSpec = diff.LeftFile });
+                                depotPath = System.Text.RegularExpressions.Regex.Replace(diff.LeftFile.ToString(), @"#[0-9]+", "");
+                                filesToAdd.Add(new FileToAction() { fileAction = FileAction.ToAdd, filename = depotPath, version = diff.LeftFile.Version, toFileSpec = diff.RightFile, fromFileSpec = diff.LeftFile });
                             }
                         }
                     }
@@ -221,8 +221,8 @@ namespace PerforceDiffDeleterUI
             foreach (FileToAction file in sourceFilesToAction)
             {
                 fromSpec = new FileSpec();
-                fromSpec.DepotPath = new DepotPath(file.fromfileSpec.DepotPath.Path.Replace("%40", "@"));
-                fromSpec.Version = file.fromfileSpec.Version;
+                fromSpec.DepotPath = new DepotPath(file.fromFileSpec.DepotPath.Path.Replace("%40", "@"));
+                fromSpec.Version = file.fromFileSpec.Version;
 
                 toSpec = new FileSpec();
                 toSpec.DepotPath = new DepotPath(file.toFileSpec.DepotPath.Path.Replace("%40", "@"));
@@ -255,8 +255,8 @@ namespace PerforceDiffDeleterUI
                     FileToAction sourceFile = file;
 
                     FileSpec fromSpec = new FileSpec();
-                    fromSpec.DepotPath = new DepotPath(sourceFile.fromfileSpec.DepotPath.Path.Replace("%40", "@"));
-                    fromSpec.Version = sourceFile.fromfileSpec.Version;
+                    fromSpec.DepotPath = new DepotPath(sourceFile.fromFileSpec.DepotPath.Path.Replace("%40", "@"));
+                    fromSpec.Version = sourceFile.fromFileSpec.Version;
 
                     FileSpec toFile = new FileSpec();
 
@@ -289,7 +289,7 @@ namespace PerforceDiffDeleterUI
                     {
                         options = new IntegrateFilesCmdOptions(IntegrateFilesCmdFlags.Force, changelist, -1, source, null, null);
                         options.Add("-v", "");
-                        options.Add("-s", fromSpec.DepotPath.Path + sourceFile.fromfileSpec.Version);
+                        options.Add("-s", fromSpec.DepotPath.Path + sourceFile.fromFileSpec.Version);
 
                         conInstance.Client.IntegrateFiles(options);
                     }
@@ -307,8 +307,8 @@ namespace PerforceDiffDeleterUI
                     FileToAction sourceFile = file;
 
                     FileSpec fromSpec = new FileSpec();
-                    fromSpec.DepotPath = new DepotPath(sourceFile.fromfileSpec.DepotPath.Path.Replace("%40", "@"));
-                    fromSpec.Version = sourceFile.fromfileSpec.Version;
+                    fromSpec.DepotPath = new DepotPath(sourceFile.fromFileSpec.DepotPath.Path.Replace("%40", "@"));
+                    fromSpec.Version = sourceFile.fromFileSpec.Version;
 
                     FileSpec toFile = new FileSpec();
                     toFile.DepotPath = new DepotPath(System.Text.RegularExpressions.Regex.Replace(fromSpec.DepotPath.Path, System.Text.RegularExpressions.Regex.Escape(s), d, System.Text.RegularExpressions.RegexOptions.IgnoreCase));
