@@ -53,7 +53,7 @@ namespace PerforceDiffDeleterUI
             }
             catch (P4Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
         }
@@ -89,7 +89,7 @@ namespace PerforceDiffDeleterUI
             }
             catch (P4Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
 
@@ -175,7 +175,7 @@ namespace PerforceDiffDeleterUI
             }
             catch (P4Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "AN ERROR HAS OCCURED", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             results.toAdd = filesToAdd;
@@ -250,10 +250,8 @@ namespace PerforceDiffDeleterUI
                 BranchSpec spec = repInstance.GetBranchSpec(source);
                 ViewMap sourceMap = spec.ViewMap;
 
-                foreach (FileToAction file in sourceFilesToAction)
+                foreach (FileToAction sourceFile in sourceFilesToAction)
                 {
-                    FileToAction sourceFile = file;
-
                     FileSpec fromSpec = new FileSpec();
                     fromSpec.DepotPath = new DepotPath(sourceFile.fromFileSpec.DepotPath.Path.Replace("%40", "@"));
                     fromSpec.Version = sourceFile.fromFileSpec.Version;
@@ -302,10 +300,8 @@ namespace PerforceDiffDeleterUI
                 string s = source.EndsWith("..") ? source.Substring(0, source.Length - 3) : source;
                 string d = destination.EndsWith("..") ? destination.Substring(0, destination.Length - 3) : destination;
 
-                foreach (FileToAction file in sourceFilesToAction)
+                foreach (FileToAction sourceFile in sourceFilesToAction)
                 {
-                    FileToAction sourceFile = file;
-
                     FileSpec fromSpec = new FileSpec();
                     fromSpec.DepotPath = new DepotPath(sourceFile.fromFileSpec.DepotPath.Path.Replace("%40", "@"));
                     fromSpec.Version = sourceFile.fromFileSpec.Version;
